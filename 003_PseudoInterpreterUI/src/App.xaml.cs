@@ -1,0 +1,8 @@
+namespace PseudoInterpreter.UI {
+    
+    /// <summary>
+    /// App
+    /// </summary>
+    public partial class App : System.Windows.Application {
+    }
+}
