@@ -47,7 +47,7 @@ namespace PseudoInterpreter.UI
             if (node == null)
                 return new TreeViewItem[] { new TreeViewItem { Header = prefix + "[Empty]" } };
             switch (node.NodeType) {
-                case NodeType.ArrayAccessExpression:                        return CreateArrayAccessor((ArrayExpression)node, content, prefix);
+                case NodeType.ArrayExpression:                              return CreateArrayAccessor((ArrayExpression)node, content, prefix);
                 case NodeType.ArrayRangeExpression:                         return CreateArrayRange((ArrayRangeExpression)node, content, prefix);
                 case NodeType.BinaryExpression:                             return CreateBinary((BinaryExpression)node, content, prefix);
                 case NodeType.BlockStatement:                               return CreateBlock((BlockStatement)node, content, prefix);
@@ -59,8 +59,8 @@ namespace PseudoInterpreter.UI
                 case NodeType.ExpressionStatement:                          return CreateExpression((ExpressionStatement)node, content, prefix);
                 case NodeType.ForStatement:                                 return CreateFor((ForStatement)node, content, prefix);
                 case NodeType.ForEachStatement:                             return CreateForEach((ForEachStatement)node, content, prefix);
-                case NodeType.FunctionCallExpression:                       return CreateFunctionCall((CallExpression)node, content, prefix);
-                case NodeType.FunctionDefinitionStatement:                  return CreateFunctionDefinition((FunctionDeclaration)node, content, prefix);
+                case NodeType.CallExpression:                               return CreateFunctionCall((CallExpression)node, content, prefix);
+                case NodeType.FunctionDeclaration:                          return CreateFunctionDefinition((FunctionDeclaration)node, content, prefix);
                 case NodeType.GroupExpression:                              return CreateGroup((GroupExpression)node, content, prefix);
                 case NodeType.Identifier:                                   return CreateIdentifier((Identifier)node, content, prefix);
                 case NodeType.IfStatement:                                  return CreateIf((IfStatement)node, content, prefix);

@@ -35,7 +35,7 @@ namespace PseudoInterpreter.UI {
             for (int i = 1; i < arguments.Length; i++) {
                 // The candidate is replaced when it compares greater than argument i. Ties keep
                 // the earlier argument.
-                yield return ai.Call(reference.IsGreater(ai, arguments[i]), is_less);
+                yield return ai.Call<Provider, bool>(reference.IsGreater(ai, arguments[i]), is_less);
 
                 if (is_less) {
                     reference = arguments[i];
@@ -58,7 +58,7 @@ namespace PseudoInterpreter.UI {
             Result<bool> is_greater = new Result<bool>();
 
             for (int i = 1; i < arguments.Length; i++) {
-                yield return ai.Call(reference.IsLess(ai, arguments[i]), is_greater);
+                yield return ai.Call<Provider, bool>(reference.IsLess(ai, arguments[i]), is_greater);
 
                 if (is_greater) {
                     reference = arguments[i];
@@ -80,7 +80,7 @@ namespace PseudoInterpreter.UI {
             Result<string> result = new Result<string>();
             // A fresh cycle map and level 1 start each top-level dump, so references never carry
             // over between calls.
-            yield return ai.Call(this.DumpToString(ai, arguments[0].Provider, new Dictionary<Provider, int>(), 1), result);
+            yield return ai.Call<Provider, string>(this.DumpToString(ai, arguments[0].Provider, new Dictionary<Provider, int>(), 1), result);
             this.Write(result + "\n");
             yield return Constants.Nil;
         }
@@ -155,7 +155,7 @@ namespace PseudoInterpreter.UI {
                             // Nested printing runs through the interpreter. The yield hands the
                             // inner generator to ai.Call, and result holds its string only after
                             // this generator resumes.
-                            yield return ai.Call(this.PrintToString(ai, value, stackProvider, currentLevel + 1), result);
+                            yield return ai.Call<string, string>(this.PrintToString(ai, value, stackProvider, currentLevel + 1), result);
                             output += result;
                         }
 
@@ -187,7 +187,7 @@ namespace PseudoInterpreter.UI {
                             }
 
                             if (array.Value.ContainsKey(i)) {
-                                yield return ai.Call(this.PrintToString(ai, array.Value[i].Provider, stackProvider, currentLevel + 1), result);
+                                yield return ai.Call<string, string>(this.PrintToString(ai, array.Value[i].Provider, stackProvider, currentLevel + 1), result);
                                 output += result;
                             }
                             else {
@@ -222,7 +222,7 @@ namespace PseudoInterpreter.UI {
                             else {
                                 output += ", ";
                             }
-                            yield return ai.Call(this.PrintToString(ai, pair.Value.Provider, stackProvider, currentLevel + 1), result);
+                            yield return ai.Call<string, string>(this.PrintToString(ai, pair.Value.Provider, stackProvider, currentLevel + 1), result);
                             // Keys are quoted, but the key text itself is inserted as is.
                             output += "\"" + pair.Key + "\": " + result;
                         }
@@ -309,7 +309,7 @@ namespace PseudoInterpreter.UI {
                             else {
                                 output += ", ";
                             }
-                            yield return ai.Call(this.DumpToString(ai, value, stackProvider, currentLevel + 1), result);
+                            yield return ai.Call<string, string>(this.DumpToString(ai, value, stackProvider, currentLevel + 1), result);
                             output += result;
                         }
 
@@ -326,7 +326,7 @@ namespace PseudoInterpreter.UI {
                             else {
                                 output += ", ";
                             }
-                            yield return ai.Call(this.DumpToString(ai, pair.Value.Provider, stackProvider, currentLevel + 1), result);
+                            yield return ai.Call<string, string>(this.DumpToString(ai, pair.Value.Provider, stackProvider, currentLevel + 1), result);
                             output += "{" + pair.Key + ": " + result + "}";
                         }
 
@@ -354,7 +354,7 @@ namespace PseudoInterpreter.UI {
                             }
 
                             if (array.Value.ContainsKey(i)) {
-                                yield return ai.Call(this.DumpToString(ai, array.Value[i].Provider, stackProvider, currentLevel + 1), result);
+                                yield return ai.Call<string, string>(this.DumpToString(ai, array.Value[i].Provider, stackProvider, currentLevel + 1), result);
                                 // Each element is paired with its 1-based index, so holes and
                                 // stored entries can be told apart by position.
                                 output += "{ " + i + ": " + result + " }";
@@ -376,7 +376,7 @@ namespace PseudoInterpreter.UI {
                                 output += ", ";
                             }
 
-                            yield return ai.Call(this.DumpToString(ai, pair.Value.Provider, stackProvider, currentLevel + 1), result);
+                            yield return ai.Call<string, string>(this.DumpToString(ai, pair.Value.Provider, stackProvider, currentLevel + 1), result);
                             output += "{ " + pair.Key + ": " + result + " }";
                         }
 
@@ -407,7 +407,7 @@ namespace PseudoInterpreter.UI {
                                 output += ", ";
                             }
 
-                            yield return ai.Call(this.DumpToString(ai, pair.Value.Provider, stackProvider, currentLevel + 1), result);
+                            yield return ai.Call<string, string>(this.DumpToString(ai, pair.Value.Provider, stackProvider, currentLevel + 1), result);
                             output += "{ " + pair.Key + ": " + result + " }";
                         }
 

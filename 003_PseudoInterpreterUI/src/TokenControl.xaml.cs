@@ -108,11 +108,10 @@ namespace PseudoInterpreter.UI
             {
                 switch (t.TokenType)
                 {
-                    // LineStart, IfStart and LoopStart each get a paragraph of their own, separate
-                    // from the tokens before and after them.
-                    case TokenType.LineStart:
-                    case TokenType.IfStart:
-                    case TokenType.LoopStart:
+                    // StartBlock and EndBlock each get a paragraph of their own, separate from the
+                    // tokens before and after them.
+                    case TokenType.StartBlock:
+                    case TokenType.EndBlock:
                         // A paragraph already holding inlines has been added to the document, so
                         // it is left alone and a fresh one takes the marker. An empty paragraph
                         // has not been added yet and is reused.
@@ -129,17 +128,17 @@ namespace PseudoInterpreter.UI
                         currentParagraph = new Paragraph();
                         currentParagraph.Margin = new Thickness(0);
                         break;
-                    case TokenType.NewLine:
+                    case TokenType.EndStatement:
                         // Inlines.Count is zero only for a paragraph not yet in the document, so
-                        // this adds each paragraph exactly once. A NewLine straight after a marker
-                        // therefore gets a paragraph of its own.
+                        // this adds each paragraph exactly once. An EndStatement straight after a
+                        // marker therefore gets a paragraph of its own.
                         if (currentParagraph.Inlines.Count == 0)
                         {
                             document.Blocks.Add(currentParagraph);
                         }
 
-                        // The NewLine token is shown at the end of the line it closes, and the
-                        // next token starts a new paragraph.
+                        // The EndStatement token is shown at the end of the line it closes, and
+                        // the next token starts a new paragraph.
                         currentParagraph.Inlines.AddRange(FormatToken(t));
 
                         currentParagraph = new Paragraph();
@@ -176,73 +175,67 @@ namespace PseudoInterpreter.UI
             // run between the brackets.
             switch (token.TokenType)
             {
-                case TokenType.And:
-                case TokenType.Array:
-                case TokenType.ArrayOf:
-                case TokenType.Assign:
-                case TokenType.Begin:
-                case TokenType.Ellipsis:
-                case TokenType.EndIf:
-                case TokenType.EndLoop:
-                case TokenType.EndOf:
-                case TokenType.Equals:
+                case TokenType.LogicalAnd:
+                case TokenType.Assignment:
+                case TokenType.Equal:
                 case TokenType.Greater:
-                case TokenType.GreaterEquals:
-                case TokenType.NotEquals:
+                case TokenType.GreaterEqual:
+                case TokenType.Different:
                     run.Text = token.TokenType.ToString();
                     run.Foreground = Yellow;
                     break;
                 case TokenType.Else:
-                case TokenType.End:
-                case TokenType.Even:
-                case TokenType.EvenNum:
                 case TokenType.If:
-                case TokenType.Is:
-                case TokenType.IsEven:
-                case TokenType.IsOdd:
-                case TokenType.Loop:
-                case TokenType.Odd:
-                case TokenType.OddNum:
                 case TokenType.Range:
-                case TokenType.BooleanValue:
-                case TokenType.Not:
+                case TokenType.LogicalNot:
+                case TokenType.For:
+                case TokenType.To:
+                case TokenType.Downto:
+                case TokenType.While:
+                case TokenType.Repeat:
+                case TokenType.Until:
+                case TokenType.Return:
+                case TokenType.Print:
+                case TokenType.Swap:
+                case TokenType.Then:
+                case TokenType.Each:
+                case TokenType.Infinity:
+                case TokenType.Nil:
                     run.Text = token.TokenType.ToString();
                     run.Foreground = Blue;
                     break;
                 case TokenType.Plus:
                 case TokenType.Minus:
-                case TokenType.Slash:
-                case TokenType.Backslash:
+                case TokenType.Div:
                 case TokenType.Less:
-                case TokenType.LessEquals:
-                case TokenType.Mod:
-                case TokenType.Multiply:
-                case TokenType.OpenBracket:
-                case TokenType.Or:
-                case TokenType.Power:
-                case TokenType.Sqrt:
-                case TokenType.CloseBracket:
-                case TokenType.LeftParen:
-                case TokenType.RightParen:
-                case TokenType.LeftCurly:
-                case TokenType.RightCurly:
-                case TokenType.LeftSquare:
-                case TokenType.RightSquare:
-                case TokenType.Comma:
-                case TokenType.Colon:
-                case TokenType.SemiColon:
-                case TokenType.String:
+                case TokenType.LessEqual:
+                case TokenType.Remainder:
+                case TokenType.Mult:
+                case TokenType.LogicalOr:
+                case TokenType.StartGroup:
+                case TokenType.EndGroup:
+                case TokenType.StartSet:
+                case TokenType.EndSet:
+                case TokenType.StartIndexer:
+                case TokenType.EndIndexer:
+                case TokenType.EndArgument:
+                case TokenType.MemberAccessor:
+                case TokenType.DoubleArrow:
+                case TokenType.StartFloor:
+                case TokenType.EndFloor:
+                case TokenType.StartCeiling:
+                case TokenType.EndCeiling:
                     run.Text = token.TokenType.ToString();
                     run.Foreground = Red;
                     break;
-                // The cast assumes every DoubleValue token is a FloatToken. Any other type throws
-                // InvalidCastException, which the constructor's catch turns into the red error
-                // message.
-                case TokenType.DoubleValue:
+                // The cast assumes every ConstantDouble token is a FloatToken. Any other type
+                // throws InvalidCastException, which the constructor's catch turns into the red
+                // error message.
+                case TokenType.ConstantDouble:
                     run.Text = $"Double {((FloatToken)token).Value}";
                     run.Foreground = Green;
                     break;
-                case TokenType.IntValue:
+                case TokenType.ConstantInteger:
                     run.Text = $"Integer {((IntegerToken)token).Value}";
                     run.Foreground = Green;
                     break;
@@ -252,17 +245,23 @@ namespace PseudoInterpreter.UI
                     run.Text = $"{token.TokenType.ToString()} {((IdentifierToken)token).Value}";
                     run.Foreground = Green;
                     break;
-                case TokenType.EOF:
-                case TokenType.NewLine:
-                case TokenType.LineStart:
-                case TokenType.IfStart:
-                case TokenType.LoopStart:
+                case TokenType.EndInput:
+                case TokenType.EndStatement:
+                case TokenType.StartBlock:
+                case TokenType.EndBlock:
                     run.Foreground = White;
                     run.Text = token.TokenType.ToString();
                     break;
-                case TokenType.AndValue:
-                case TokenType.OrValue:
-                case TokenType.WhileLoop:
+                case TokenType.Union:
+                case TokenType.Intersection:
+                case TokenType.SetMinus:
+                case TokenType.ElementOf:
+                case TokenType.NotElementOf:
+                case TokenType.SubsetOf:
+                case TokenType.SupersetOf:
+                case TokenType.SubsetOfEqual:
+                case TokenType.SupersetOfEqual:
+                case TokenType.EmptySet:
                     run.Text = token.TokenType.ToString();
                     run.Foreground = Orange;
                     break;

@@ -192,7 +192,7 @@ namespace PseudoInterpreter.Interpreter
             {
                 // Elements are compared with the interpreter's equality one at a time, and the
                 // search stops at the first match.
-                yield return ai.Call(v.Value.IsEqual(ai, rv), vrb);
+                yield return ai.Call<bool, bool>(v.Value.IsEqual(ai, rv), vrb);
                 if (vrb)
                 {
                     // After a match, the method yields true and then falls through to yield false,

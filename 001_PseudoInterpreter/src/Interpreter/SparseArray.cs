@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using PseudoInterpreter.Interpreter;
 using System.Numerics;
-using Expressions;
 using PseudoInterpreter.Recursive;
 
 namespace PseudoInterpreter.Interpreter
