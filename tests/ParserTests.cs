@@ -1,0 +1,35 @@
+using System.IO;
+using System.Linq;
+using PseudoInterpreter.Ast;
+using Xunit;
+
+namespace PseudoInterpreter.Tests
+{
+    public class ParserTests
+    {
+        [Fact]
+        public void ParseTreeGivesTheStatements()
+        {
+            const string code = """
+                sum(s)
+                    t := 0
+                    for each x ∈ s
+                        t := t + x
+                    return t
+                print sum({1, 2})
+                """;
+            var program = new AstParser(new StringReader(code)).ParseTree();
+
+            Assert.Equal(new[] { NodeType.FunctionDeclaration, NodeType.PrintStatement }, program.Body.Select(s => s.NodeType));
+            var body = (BlockStatement)((FunctionDeclaration)program.Body[0]).Body;
+            Assert.Equal(new[] { NodeType.ExpressionStatement, NodeType.ForEachStatement, NodeType.ReturnStatement }, body.Body.Select(s => s.NodeType));
+        }
+
+        [Fact]
+        public void ReturnAtTopLevelIsAnError()
+        {
+            var error = Assert.Throws<InvalidDataException>(() => new AstParser(new StringReader("return 1")).ParseTree());
+            Assert.Equal("Error[ Return statement is not allowed ] At Index 0", error.Message);
+        }
+    }
+}
