@@ -84,6 +84,18 @@ namespace PseudoInterpreter.Tests
         }
 
         [Fact]
+        public void ArrayOnTheLeftOfASetRelation()
+        {
+            const string code = """
+                print [1, 2] ⊆ {1, 2, 3}
+                print [1, 2, 3] ⊃ {1}
+                print [1, 2] ⊂ {1, 2}
+                print [1, 2] ⊇ {3}
+                """;
+            Assert.Equal("1\n1\n0\n0\n", Run(code));
+        }
+
+        [Fact]
         public void Objects()
         {
             const string code = """

@@ -233,7 +233,7 @@ namespace PseudoInterpreter.Interpreter
         {
             yield return ai.Return(
                     new SetProvider(Value.Select(x=>x.Value.Provider))
-                        .Compare(ai, thisReference, rv)
+                        .SetCompare(ai, thisReference, rv)
                     );
         }
 
