@@ -10,15 +10,7 @@ namespace PseudoInterpreter.Tests
         [Fact]
         public void ParseTreeGivesTheStatements()
         {
-            const string code = """
-                sum(s)
-                    t := 0
-                    for each x ∈ s
-                        t := t + x
-                    return t
-                print sum({1, 2})
-                """;
-            var program = new AstParser(new StringReader(code)).ParseTree();
+            var program = new AstParser(new StringReader(TokenizerTests.SumProgram)).ParseTree();
 
             Assert.Equal(new[] { NodeType.FunctionDeclaration, NodeType.PrintStatement }, program.Body.Select(s => s.NodeType));
             var body = (BlockStatement)((FunctionDeclaration)program.Body[0]).Body;

@@ -11,17 +11,21 @@ namespace PseudoInterpreter.Tests
         static TokenType[] Tokenize(string code) =>
             new Tokenizer.Tokenizer(new StringReader(code)).Tokenize().Select(t => t.TokenType).ToArray();
 
+        /// <summary>
+        /// A function with a for each loop, called on a set literal; ParserTests parses it too.
+        /// </summary>
+        internal const string SumProgram = """
+            sum(s)
+                t := 0
+                for each x ∈ s
+                    t := t + x
+                return t
+            print sum({1, 2})
+            """;
+
         [Fact]
         public void IndentationBecomesBlocks()
         {
-            const string code = """
-                sum(s)
-                    t := 0
-                    for each x ∈ s
-                        t := t + x
-                    return t
-                print sum({1, 2})
-                """;
             Assert.Equal(new[] {
                 Identifier, StartGroup, Identifier, EndGroup, EndStatement,
                 StartBlock, Identifier, Assignment, ConstantInteger, EndStatement,
@@ -29,7 +33,7 @@ namespace PseudoInterpreter.Tests
                 StartBlock, Identifier, Assignment, Identifier, Plus, Identifier, EndStatement,
                 EndBlock, Return, Identifier, EndStatement,
                 EndBlock, Print, Identifier, StartGroup, StartSet, ConstantInteger, EndArgument, ConstantInteger, EndSet, EndGroup, EndStatement,
-                EndInput }, Tokenize(code));
+                EndInput }, Tokenize(SumProgram));
         }
 
         [Fact]
