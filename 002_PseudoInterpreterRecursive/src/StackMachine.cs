@@ -112,6 +112,8 @@ namespace PseudoInterpreter.Recursive
                         {
                             this.CurrentStatus.ResultStorage.SetValue(value.GetValue());
                             this.stack.Pop();
+                            // Disposing runs the routine's pending finally and using blocks.
+                            frame.Dispose();
 
                             if (this.CurrentStatus == firstStatus)
                             {
@@ -125,6 +127,7 @@ namespace PseudoInterpreter.Recursive
                         // A null yield ends the routine with default(T) as its value.
                         this.CurrentStatus.ResultStorage.SetDefault();
                         this.stack.Pop();
+                        frame.Dispose();
 
                         if (this.CurrentStatus == firstStatus)
                         {
