@@ -34,9 +34,16 @@ namespace PseudoInterpreter.Tests
                     if n <= 1
                         return 1
                     return n * fact(n - 1)
+                twice(k)
+                    s := k + k
+                    return s
+                k := 1
+                s := 0
                 print fact(25)
+                print twice(4)
+                print s
                 """;
-            Assert.Equal("15511210043330985984000000\n", Run(code));
+            Assert.Equal("15511210043330985984000000\n8\n0\n", Run(code));
         }
 
         [Fact]
@@ -50,8 +57,9 @@ namespace PseudoInterpreter.Tests
                 print 1 / 0
                 print ⌈7.0 / 2⌉
                 print ⌊-3.5⌋
+                print 5.5 % 0
                 """;
-            Assert.Equal("3\n-1\n3.5\n1.5\nInfinity\n4\n-4\n", Run(code));
+            Assert.Equal("3\n-1\n3.5\n1.5\nInfinity\n4\n-4\nNaN\n", Run(code));
         }
 
         [Fact]

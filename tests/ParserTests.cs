@@ -18,10 +18,12 @@ namespace PseudoInterpreter.Tests
         }
 
         [Fact]
-        public void ReturnAtTopLevelIsAnError()
+        public void ParseErrorsAreReported()
         {
             var error = Assert.Throws<InvalidDataException>(() => new AstParser(new StringReader("return 1")).ParseTree());
             Assert.Equal("Error[ Return statement is not allowed ] At Index 0", error.Message);
+            // A '.' with no member name after it
+            Assert.Throws<InvalidDataException>(() => new AstParser(new StringReader("x := p. + 1\n")).ParseTree());
         }
     }
 }

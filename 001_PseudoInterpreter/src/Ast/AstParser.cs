@@ -154,8 +154,8 @@ namespace PseudoInterpreter.Ast
             // The two operands are separated by DoubleArrow, as in "swap a <-> b".
             if(Tokens[Index].TokenType != TokenType.DoubleArrow)
             {
-                Index = initial;
                 ErrorTokenMismatch(TokenType.DoubleArrow, Tokens[Index], Index);
+                Index = initial;
                 return null;
             }
             Index++;
@@ -1116,7 +1116,8 @@ namespace PseudoInterpreter.Ast
                 }
                 else
                 {
-                    if(fullTree == null)
+                    // After a '.' the chain still waits for its member name.
+                    if(fullTree == null || allowIdentifier)
                     {
                         var expectedTokens = new List<TokenType>();
 
@@ -1130,6 +1131,7 @@ namespace PseudoInterpreter.Ast
                             expectedTokens.Add(TokenType.MemberAccessor);
 
                         ErrorTokenMismatch(expectedTokens.ToArray(), Tokens[Index], Index);
+                        Index = initial;
                         yield return null;
                     }
                     else

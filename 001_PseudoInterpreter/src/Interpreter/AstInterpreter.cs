@@ -19,16 +19,18 @@ namespace PseudoInterpreter.Interpreter
         private Func<AstInterpreter, ReferenceValue, IEnumerable<Result>> PrintDelegate;
 
         /// <summary>
-        /// Globals are checked before locals, so a global with the same name hides a local. An
+        /// Locals are checked before globals, so a local hides a global of the same name, except a
+        /// global function or built-in: a function's locals also list the names it calls. An
         /// unknown name throws, because every name in the program is expected to have been
         /// registered beforehand.
         /// </summary>
         internal ReferenceValue GetVariable(string name)
         {
+            if (this.CurrentScope != null && this.CurrentScope.Locals.ContainsKey(name)
+                && !(this.GlobalScope.ContainsKey(name) && this.GlobalScope[name].Provider is ICallProvider))
+                return this.CurrentScope.Locals[name];
             if (this.GlobalScope.ContainsKey(name))
                 return this.GlobalScope[name];
-            if (this.CurrentScope != null && this.CurrentScope.Locals.ContainsKey(name))
-                return this.CurrentScope.Locals[name];
             throw new Exception("Variable not found (BUG in interpreter)");
         }
 

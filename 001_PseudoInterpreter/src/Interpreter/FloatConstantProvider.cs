@@ -194,8 +194,9 @@ namespace PseudoInterpreter.Interpreter
             if (type == typeof(IntegerConstantProvider))
             {
                 // The integer part is reduced with BigInteger remainder, then the fraction is
-                // added back, e.g. 7.5 % 2 gives 1 + 0.5 = 1.5; a zero integer divisor throws here
-                // instead of yielding NaN.
+                // added back, e.g. 7.5 % 2 gives 1 + 0.5 = 1.5; a zero integer divisor yields NaN,
+                // as a zero float divisor does.
+                if (((IntegerConstantProvider)otherProvider).Value.IsZero) yield return Constants.NaN;
                 BigInteger quotient = (BigInteger)this.Value % ((IntegerConstantProvider)otherProvider).Value;
                 yield return SanitizeDouble((double)quotient + (this.Value - Math.Truncate(this.Value)));
             }

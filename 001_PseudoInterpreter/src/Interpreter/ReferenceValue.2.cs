@@ -27,6 +27,7 @@ namespace PseudoInterpreter.Interpreter
 
     public void SetValue(Provider value, bool notifyChange)
     {
+      var before = Provider;
       Provider = value;
 
       // The value is stored before this check, so a null or Nil assignment still replaces the
@@ -39,7 +40,7 @@ namespace PseudoInterpreter.Interpreter
         {
           if (ValueChanged != null)
           {
-            ValueChanged(this, new ValueChangedArgs(Provider, value));
+            ValueChanged(this, new ValueChangedArgs(before, value));
           }
         }
       }
