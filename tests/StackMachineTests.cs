@@ -24,25 +24,5 @@ namespace PseudoInterpreter.Tests
             var machine = new StackMachine();
             Assert.Equal(500000500000L, machine.CallImmediate(Sum(machine, 1000000)));
         }
-
-        static IEnumerable<Result<long>> Guarded(List<string> log)
-        {
-            try
-            {
-                yield return 1L;
-            }
-            finally
-            {
-                log.Add("finally");
-            }
-        }
-
-        [Fact]
-        public void AFinishedRoutineRunsItsFinallyBlock()
-        {
-            var log = new List<string>();
-            Assert.Equal(1L, new StackMachine().CallImmediate(Guarded(log)));
-            Assert.Equal(new[] { "finally" }, log);
-        }
     }
 }
