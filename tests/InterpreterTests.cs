@@ -16,12 +16,7 @@ namespace PseudoInterpreter.Tests
         {
             var output = "";
             var interpreter = new AstInterpreter(new AstParser(new StringReader(code)).ParseTree());
-            var environment = new InterpreterEnvironment(text => output += text);
-            interpreter.SetPrintBinding(environment.Print);
-            interpreter.Expone("time", (NativeMethodProvider)(Func<Provider>)environment.Time);
-            interpreter.Expone("min", new NativeMethodProvider(environment.Min));
-            interpreter.Expone("max", new NativeMethodProvider(environment.Max));
-            interpreter.Expone("dump", new NativeMethodProvider(environment.Dump));
+            new InterpreterEnvironment(text => output += text).Join(interpreter);
             interpreter.Interpret();
             return output;
         }

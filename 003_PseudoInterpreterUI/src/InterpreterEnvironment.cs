@@ -13,6 +13,17 @@ namespace PseudoInterpreter.UI {
         }
 
         /// <summary>
+        /// Binds print and exposes time, min, max and dump on the interpreter.
+        /// </summary>
+        public void Join(AstInterpreter interpreter) {
+            interpreter.SetPrintBinding(this.Print);
+            interpreter.Expone("time", (NativeMethodProvider)(Func<Provider>)this.Time);
+            interpreter.Expone("min", new NativeMethodProvider(this.Min));
+            interpreter.Expone("max", new NativeMethodProvider(this.Max));
+            interpreter.Expone("dump", new NativeMethodProvider(this.Dump));
+        }
+
+        /// <summary>
         /// Milliseconds since the Unix epoch in UTC. The cast to BigInteger drops the fractional
         /// part of TotalMilliseconds.
         /// </summary>

@@ -24,12 +24,7 @@ namespace PseudoInterpreter.UI
             try {
                 AstParser parser = new AstParser(new StringReader(CodeProvider.Code));
                 AstInterpreter interpreter = new AstInterpreter(parser.ParseTree());
-                InterpreterEnvironment environment = new InterpreterEnvironment(OutputText.AppendText);
-                interpreter.SetPrintBinding(environment.Print);
-                interpreter.Expone("time", (NativeMethodProvider)(Func<Provider>)environment.Time);
-                interpreter.Expone("min", new NativeMethodProvider(environment.Min));
-                interpreter.Expone("max", new NativeMethodProvider(environment.Max));
-                interpreter.Expone("dump", new NativeMethodProvider(environment.Dump));
+                new InterpreterEnvironment(OutputText.AppendText).Join(interpreter);
                 interpreter.Interpret();
             }
             catch (Exception exception) {
