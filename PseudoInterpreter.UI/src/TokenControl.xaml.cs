@@ -78,8 +78,8 @@ namespace PseudoInterpreter.UI
         /// </summary>
         private void PrepareErrorDocument(string error)
         {
-            Paragraph currentParagrpah = new Paragraph();
-            currentParagrpah.Margin = new Thickness(0);
+            Paragraph currentParagraph = new Paragraph();
+            currentParagraph.Margin = new Thickness(0);
 
             FlowDocument document = new FlowDocument();
 
@@ -87,9 +87,9 @@ namespace PseudoInterpreter.UI
             errorMessage.Text = error;
             errorMessage.Foreground = Red;
 
-            currentParagrpah.Inlines.Add(errorMessage);
+            currentParagraph.Inlines.Add(errorMessage);
 
-            document.Blocks.Add(currentParagrpah);
+            document.Blocks.Add(currentParagraph);
 
             CodeArea.Document = document;
         }

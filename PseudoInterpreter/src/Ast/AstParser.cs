@@ -483,7 +483,7 @@ namespace PseudoInterpreter.Ast
             Expression cond;
 
             var body = new Result<BlockStatement>();
-            var elzeBody = new Result<Statement>();
+            var elseBody = new Result<Statement>();
 
             {
                 if (Tokens[Index].TokenType != TokenType.If)
@@ -524,14 +524,14 @@ namespace PseudoInterpreter.Ast
                     if(Tokens[Index].TokenType == TokenType.EndStatement)
                     {
                         Index++;
-                        var elzeBlock = new Result<BlockStatement>();
-                        yield return Call<IfStatement, BlockStatement>(ParseBlockStatement(), elzeBlock);
-                        elzeBody = (BlockStatement)elzeBlock;
+                        var elseBlock = new Result<BlockStatement>();
+                        yield return Call<IfStatement, BlockStatement>(ParseBlockStatement(), elseBlock);
+                        elseBody = (BlockStatement)elseBlock;
                     }
                     else
                     {
-                        yield return Call<IfStatement, Statement>(ParseStatement(), elzeBody);
-                        if((Statement)elzeBody == null)
+                        yield return Call<IfStatement, Statement>(ParseStatement(), elseBody);
+                        if((Statement)elseBody == null)
                         {
                             Index = initial;
                             yield return null;
@@ -540,7 +540,7 @@ namespace PseudoInterpreter.Ast
                     
                 }
 
-                yield return new IfStatement(cond, body, elzeBody);
+                yield return new IfStatement(cond, body, elseBody);
             }
         }
         
@@ -557,7 +557,7 @@ namespace PseudoInterpreter.Ast
 
             // Tracks parameter names already seen so duplicates can be detected. For example, f(a,
             // b, a) fails at the second 'a'.
-            var links = new HashSet<string>();
+            var argumentNames = new HashSet<string>();
 
             string argName = null;
             var body = new Result<BlockStatement>();
@@ -595,14 +595,14 @@ namespace PseudoInterpreter.Ast
 
                     argName = ((IdentifierToken)Tokens[Index]).Value;
 
-                    if (links.Contains(argName))
+                    if (argumentNames.Contains(argName))
                     {
                         Error("Identifiers list must be unique on a function declaration", Index);
                         Index = initial;
                         yield return null;
                     }
 
-                    links.Add(argName);
+                    argumentNames.Add(argName);
                     arguments.Add(new Identifier(argName));
 
                     Index++;

@@ -18,11 +18,11 @@ namespace PseudoInterpreter.Ast
         /// <summary>
         /// Arguments are taken in a different order from the fields: iteration type first.
         /// </summary>
-        public ForStatement(ForIterationType iteratopnType, Expression initial, Expression end, Statement body)
+        public ForStatement(ForIterationType iterationType, Expression initial, Expression end, Statement body)
             : this()
         {
             Initial = initial;
-            IterationType = iteratopnType;
+            IterationType = iterationType;
             End = end;
             Body = body;
         }

@@ -43,27 +43,27 @@ namespace PseudoInterpreter.Interpreter
 
         public ReferenceValue GetIndexedProperty(ReferenceValue thisReference, ReferenceValue rv)
         {
-            var vt = rv.Provider;
-            var vt1 = vt.GetType();
+            var indexProvider = rv.Provider;
+            var indexType = indexProvider.GetType();
             // Only an exact IntegerConstantProvider is accepted; subclasses and floats with
             // integral values are rejected here.
-            if (vt1 == typeof(IntegerConstantProvider))
+            if (indexType == typeof(IntegerConstantProvider))
             {
-                var vn1 = (int)((IntegerConstantProvider)vt).Value;
-                if (vn1 <= 0)
+                var index = (int)((IntegerConstantProvider)indexProvider).Value;
+                if (index <= 0)
                     throw new InvalidOperationException("Array indexes begins at 1");
                 // Reading a missing index materializes it as Nil, so a read can grow the array:
                 // reading index 7 of a length-3 array sets Length to 7 and stores Nil at 7 only,
                 // leaving 4 to 6 absent.
-                if (!Value.ContainsKey(vn1))
+                if (!Value.ContainsKey(index))
                 {
                     // Length only grows on read; a hole below the current length is filled without
                     // changing Length.
-                    if (vn1 > Length)
-                        Length = vn1;
-                    Value[vn1] = Constants.Nil;
+                    if (index > Length)
+                        Length = index;
+                    Value[index] = Constants.Nil;
                 }
-                return Value[vn1];
+                return Value[index];
             }
             else
                 throw new InvalidOperationException("An array index must be an integer value");
@@ -78,18 +78,18 @@ namespace PseudoInterpreter.Interpreter
 
         public IEnumerable<Result<Provider>> Slice(AstInterpreter ai, ReferenceValue thisReference, ReferenceValue start, ReferenceValue end)
         {
-            var start1 = start.Provider;
-            var end1 = end.Provider;
-            var startType = start1.GetType();
-            var endType = end1.GetType();
+            var startProvider = start.Provider;
+            var endProvider = end.Provider;
+            var startType = startProvider.GetType();
+            var endType = endProvider.GetType();
             int startIndex;
             int endIndex;
             if (startType == typeof(IntegerConstantProvider))
-                startIndex = (int)((IntegerConstantProvider)start1).Value;
+                startIndex = (int)((IntegerConstantProvider)startProvider).Value;
             else throw new InvalidOperationException("Cannot determine start index of slice");
             if (endType == typeof(IntegerConstantProvider))
-                endIndex = (int)((IntegerConstantProvider)end1).Value;
-            else if (end1 == Constants.PositiveInfinity)
+                endIndex = (int)((IntegerConstantProvider)endProvider).Value;
+            else if (endProvider == Constants.PositiveInfinity)
                 endIndex = Length;
             else throw new InvalidOperationException("Cannot determine end index of slice");
             if (startIndex <= 0)
@@ -104,7 +104,7 @@ namespace PseudoInterpreter.Interpreter
             if (endIndex > Length)
                 endIndex = Length;
 
-            var arrayProvider = new Dictionary<int, ReferenceValue>();
+            var sliceValues = new Dictionary<int, ReferenceValue>();
             var i = 0;
             // The slice is renumbered from 1, keeping gaps: slicing 3..5 where only index 4 holds
             // a non-Nil value yields {2: value} with length 3.
@@ -112,88 +112,88 @@ namespace PseudoInterpreter.Interpreter
             {
                 if (Value.ContainsKey(startIndex))
                 {
-                    var vrv = Value[startIndex];
+                    var element = Value[startIndex];
                     // Nil entries are left out of the slice, so indexes read earlier (which store
                     // Nil) become absent again in the copy, while the copy's length still counts
                     // them.
-                    if (vrv.Provider != Constants.Nil)
-                        arrayProvider.Add(i + 1, vrv.Provider);
+                    if (element.Provider != Constants.Nil)
+                        sliceValues.Add(i + 1, element.Provider);
                 }
                 startIndex++;
                 i++;
             }
-            yield return new ArrayProvider(arrayProvider, i);
+            yield return new ArrayProvider(sliceValues, i);
 
             yield break;
         }
 
-        public static implicit operator ArrayProvider(List<ReferenceValue> arrayProt)
+        public static implicit operator ArrayProvider(List<ReferenceValue> data)
         {
-            var arrayProtocol = new ArrayProvider();
+            var result = new ArrayProvider();
             var count = 0;
-            foreach (var v in arrayProt)
+            foreach (var v in data)
             {
                 count++;
-                arrayProtocol.Value.Add(count, v);
+                result.Value.Add(count, v);
             }
             // The false argument is passed when the length is set after filling; for a list of 3
             // values the length becomes 3.
-            arrayProtocol.LengthReference.SetValue((IntegerConstantProvider)count, false);
-            return arrayProtocol;
+            result.LengthReference.SetValue((IntegerConstantProvider)count, false);
+            return result;
         }
 
-        public static implicit operator ArrayProvider(ReferenceValue[] arrayProt)
+        public static implicit operator ArrayProvider(ReferenceValue[] data)
         {
-            var arrayProtocol = new ArrayProvider();
+            var result = new ArrayProvider();
             var count = 0;
-            foreach (var v in arrayProt)
+            foreach (var v in data)
             {
                 count++;
-                arrayProtocol.Value.Add(count, v);
+                result.Value.Add(count, v);
             }
-            arrayProtocol.LengthReference.SetValue((IntegerConstantProvider)count, false);
-            return arrayProtocol;
+            result.LengthReference.SetValue((IntegerConstantProvider)count, false);
+            return result;
         }
 
-        public static implicit operator ArrayProvider(List<KeyValuePair<int, ReferenceValue>> arrayProt)
+        public static implicit operator ArrayProvider(List<KeyValuePair<int, ReferenceValue>> data)
         {
-            var arrayProtocol = new ArrayProvider();
+            var result = new ArrayProvider();
             var max = 0;
-            foreach (var v in arrayProt)
+            foreach (var v in data)
             {
                 if (v.Key > max)
                     max = v.Key;
-                arrayProtocol.Value.Add(v.Key, v.Value);
+                result.Value.Add(v.Key, v.Value);
             }
             // Length is the largest key, not the pair count: keys 2 and 5 give length 5 with
             // indexes 1, 3 and 4 absent. Duplicate keys make Add throw.
-            arrayProtocol.LengthReference.SetValue((IntegerConstantProvider)max, false);
-            return arrayProtocol;
+            result.LengthReference.SetValue((IntegerConstantProvider)max, false);
+            return result;
         }
 
-        public static implicit operator ArrayProvider(KeyValuePair<int, ReferenceValue>[] arrayProt)
+        public static implicit operator ArrayProvider(KeyValuePair<int, ReferenceValue>[] data)
         {
-            var arrayProtocol = new ArrayProvider();
+            var result = new ArrayProvider();
             var max = 0;
-            foreach (var v in arrayProt)
+            foreach (var v in data)
             {
                 if (v.Key > max)
                     max = v.Key;
-                arrayProtocol.Value.Add(v.Key, v.Value);
+                result.Value.Add(v.Key, v.Value);
             }
-            arrayProtocol.LengthReference.SetValue((IntegerConstantProvider)max, false);
-            return arrayProtocol;
+            result.LengthReference.SetValue((IntegerConstantProvider)max, false);
+            return result;
         }
 
         public IEnumerable<Result<bool>> Contains(AstInterpreter ai, ReferenceValue thisReference, ReferenceValue rv)
         {
-            var vrb = new Result<bool>();
+            var isEqual = new Result<bool>();
             foreach (var v in Value)
             {
                 // Elements are compared with the interpreter's equality one at a time, and the
                 // search stops at the first match.
-                yield return ai.Call<bool, bool>(v.Value.IsEqual(ai, rv), vrb);
-                if (vrb)
+                yield return ai.Call<bool, bool>(v.Value.IsEqual(ai, rv), isEqual);
+                if (isEqual)
                 {
                     // After a match, the method yields true and then falls through to yield false,
                     // so callers must take the first boolean result.

@@ -576,7 +576,7 @@ namespace PseudoInterpreter.Interpreter
                     yield return Return(left.Add(this, right));
                     break;
                 case BinaryOperator.Remainder:
-                    yield return Return(left.Reminder(this, right));
+                    yield return Return(left.Remainder(this, right));
                     break;
                 case BinaryOperator.Union:
                     yield return Return(left.Union(this, right));

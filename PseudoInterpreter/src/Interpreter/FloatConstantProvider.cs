@@ -9,8 +9,8 @@ namespace PseudoInterpreter.Interpreter
     {
         public readonly double Value;
 
-        internal FloatConstantProvider(double integer) =>
-            this.Value = integer;
+        internal FloatConstantProvider(double value) =>
+            this.Value = value;
 
         public override IEnumerable<Result<Provider>> Negate(AstInterpreter ai, ReferenceValue thisReference)
         {

@@ -244,18 +244,18 @@ namespace PseudoInterpreter.Interpreter
             // The result can include identifiers that name functions. Any name that is not a
             // parameter is treated as a local.
             var allIdents = GetVariableUsed(statement.Body);
-            var stuff = new List<string>();
+            var locals = new List<string>();
             for (int i = 0; i < allIdents.Length; i++)
             {
                 if (seen.Contains(allIdents[i]))
                 {
                     continue;
                 }
-                stuff.Add(allIdents[i]);
+                locals.Add(allIdents[i]);
             }
             // Locals and Parameters never share a name. The runtime frame depends on this, because
             // it adds both into one dictionary.
-            Locals = stuff.AsReadOnly();
+            Locals = locals.AsReadOnly();
             Parameters = Array.AsReadOnly(args);
         }
     }

@@ -150,7 +150,7 @@ namespace PseudoInterpreter.Interpreter
       yield return new ReferenceValue(value);
     }
 
-    public IEnumerable<Result<ReferenceValue>> Reminder(AstInterpreter ai, ReferenceValue rv)
+    public IEnumerable<Result<ReferenceValue>> Remainder(AstInterpreter ai, ReferenceValue rv)
     {
       Result<Provider> value = new Result<Provider>();
       yield return ai.Call<ReferenceValue, Provider>((Provider as IMathProvider).Remainder(ai, this, rv), value);

@@ -2,8 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using rbr = PseudoInterpreter.Recursive.Result<bool>;
-using ver = PseudoInterpreter.Recursive.Result<PseudoInterpreter.Interpreter.Provider>;
+using PseudoInterpreter.Recursive;
 
 namespace PseudoInterpreter.Interpreter
 {
@@ -107,7 +106,7 @@ namespace PseudoInterpreter.Interpreter
             Value = new ReadOnlySet<Provider>(set);
         }
 
-        public IEnumerable<rbr>
+        public IEnumerable<Result<bool>>
         Contains(AstInterpreter ai, ReferenceValue thisReference, ReferenceValue rv)
         {
             // Membership relies on the Provider's own equality and hash code, as used by the
@@ -115,7 +114,7 @@ namespace PseudoInterpreter.Interpreter
             yield return Value.Contains(rv.Provider);
         }
 
-        public IEnumerable<ver>
+        public IEnumerable<Result<Provider>>
         SetDifference(AstInterpreter ai, ReferenceValue thisReference, ReferenceValue rv)
         {
             var v = rv.Provider;
@@ -144,10 +143,10 @@ namespace PseudoInterpreter.Interpreter
             // unchanged; the result is a new set.
             var set = new HashSet<Provider>(Value);
             set.ExceptWith(p);
-            yield return new ver(new SetProvider(set));
+            yield return new Result<Provider>(new SetProvider(set));
         }
 
-        public IEnumerable<ver>
+        public IEnumerable<Result<Provider>>
         Intersect(AstInterpreter ai, ReferenceValue thisReference, ReferenceValue rv)
         {
             var v = rv.Provider;
@@ -168,10 +167,10 @@ namespace PseudoInterpreter.Interpreter
             }
             var set = new HashSet<Provider>(Value);
             set.IntersectWith(p);
-            yield return new ver(new SetProvider(set));
+            yield return new Result<Provider>(new SetProvider(set));
         }
 
-        public IEnumerable<ver>
+        public IEnumerable<Result<Provider>>
         Union(AstInterpreter ai, ReferenceValue thisReference, ReferenceValue rv)
         {
             var v = rv.Provider;
@@ -192,10 +191,10 @@ namespace PseudoInterpreter.Interpreter
             }
             var set = new HashSet<Provider>(Value);
             set.UnionWith(p);
-            yield return new ver(new SetProvider(set));
+            yield return new Result<Provider>(new SetProvider(set));
         }
 
-        public IEnumerable<Recursive.Result<int>>
+        public IEnumerable<Result<int>>
         SetCompare(AstInterpreter ai, ReferenceValue thisReference, ReferenceValue rv)
         {
             var v = rv.Provider;
@@ -237,9 +236,9 @@ namespace PseudoInterpreter.Interpreter
             yield break;
         }
 
-        public IEnumerable<Recursive.Result<IEnumerator<Provider>>> GetEnumerator(AstInterpreter ai, ReferenceValue thisReference)
+        public IEnumerable<Result<IEnumerator<Provider>>> GetEnumerator(AstInterpreter ai, ReferenceValue thisReference)
         {
-            yield return new Recursive.Result<IEnumerator<Provider>>(Value.GetEnumerator());
+            yield return new Result<IEnumerator<Provider>>(Value.GetEnumerator());
         }
 
         public ReferenceValue GetProperty(ReferenceValue thisReference, string name)
@@ -258,7 +257,7 @@ namespace PseudoInterpreter.Interpreter
             // A set counts as true only when it has at least one element.
             return Value.Count > 0;
         }
-        public override IEnumerable<ver>
+        public override IEnumerable<Result<Provider>>
         Negate(AstInterpreter ai, ReferenceValue thisReference)
         {
             // Negation follows truthiness: an empty set gives One and a non-empty set gives Zero.

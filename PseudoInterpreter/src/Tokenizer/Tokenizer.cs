@@ -313,8 +313,8 @@ namespace PseudoInterpreter.Tokenizer
 
 			while(true)
 			{
-				bool readMemberAcessor;
-				string identifier = ReadIdentifier(out readMemberAcessor);
+				bool readMemberAccessor;
+				string identifier = ReadIdentifier(out readMemberAccessor);
 				// An empty word means the next character is a separator, which is handled as an
 				// operator or punctuation below.
 				if(identifier.Length == 0)
@@ -798,7 +798,7 @@ namespace PseudoInterpreter.Tokenizer
 					
 					// Emits the dot that ReadNumber consumed after a number, as in "1..n" or
 					// "x.5.".
-					if(readMemberAcessor)
+					if(readMemberAccessor)
 					{
 						int peek = Reader.Peek();
 						if(peek == '.')
