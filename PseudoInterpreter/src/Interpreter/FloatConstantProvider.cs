@@ -43,15 +43,15 @@ namespace PseudoInterpreter.Interpreter
                     {
                         // A double whose integer part matches and whose fraction is zero is
                         // numerically equal to the integer.
-                        yield return 0;
+                        yield return EQUAL;
                     }
                     // With equal integer parts, a negative fraction means this value lies below
                     // the integer, e.g. -2.5 truncates to -2 and is less than -2.
                     if (fractionPart < 0)
                     {
-                        yield return -1;
+                        yield return LESS;
                     }
-                    yield return 1;
+                    yield return GREATER;
                 }
                 else
                 {
@@ -65,16 +65,16 @@ namespace PseudoInterpreter.Interpreter
                 {
                     // 2 is the result for values that cannot be ordered, used both for NaN and for
                     // unknown operand types.
-                    yield return 2;
+                    yield return INCOMPARABLE;
                 }
                 // Sign set means negative infinity, which every finite double exceeds.
                 if (specialProvider.Sign)
                 {
-                    yield return -1;
+                    yield return LESS;
                 }
-                yield return 1;
+                yield return GREATER;
             }
-            yield return 2;
+            yield return INCOMPARABLE;
         }
 
         public IEnumerable<Result<Provider>> Add(AstInterpreter ai, ReferenceValue thisReference, ReferenceValue rv)

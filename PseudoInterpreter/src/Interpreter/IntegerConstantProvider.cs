@@ -37,9 +37,9 @@ public sealed class IntegerConstantProvider : Provider, IMathProvider
             if (Value == bi)
             {
                 double diff = dbl - Math.Truncate(dbl);
-                if (diff == 0) yield return 0;
-                if (diff < 0) yield return 1;
-                yield return -1;
+                if (diff == 0) yield return EQUAL;
+                if (diff < 0) yield return GREATER;
+                yield return LESS;
             }
             else
                 yield return Value.CompareTo(bi);
@@ -48,14 +48,14 @@ public sealed class IntegerConstantProvider : Provider, IMathProvider
         if (type == typeof(SpecialConstantProvider))
         {
             SpecialConstantProvider sp = (SpecialConstantProvider)provider;
-            if (sp.IsNaN) yield return 2;
+            if (sp.IsNaN) yield return INCOMPARABLE;
             // A true Sign marks positive infinity, so every integer is below it. The same reading
             // holds in Subtract and Multiply.
-            if (sp.Sign) yield return -1;
-            yield return 1;
+            if (sp.Sign) yield return LESS;
+            yield return GREATER;
         }
 
-        yield return 2;
+        yield return INCOMPARABLE;
     }
 
     public override IEnumerable<Result<Provider>> Negate(AstInterpreter ai, ReferenceValue thisReference)

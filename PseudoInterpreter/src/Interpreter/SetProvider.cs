@@ -217,22 +217,22 @@ namespace PseudoInterpreter.Interpreter
             // 2 means neither contains the other, e.g. {1,2} against {2,3}.
             if (Value.IsProperSubsetOf(p))
             {
-                yield return -1;
+                yield return SUBSET;
                 yield break;
             }
             if (Value.IsProperSupersetOf(p))
             {
-                yield return 1;
+                yield return SUPERSET;
                 yield break;
             }
             if (Value.SetEquals(p))
             {
-                yield return 0;
+                yield return EQUAL;
                 yield break;
             }
             // Subset tests take p as given, so an array operand is treated as the set of its
             // distinct elements.
-            yield return 2;
+            yield return INCOMPARABLE;
             yield break;
         }
 

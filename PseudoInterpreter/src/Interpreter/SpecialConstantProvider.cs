@@ -38,12 +38,12 @@ namespace PseudoInterpreter.Interpreter
             if (type == typeof(IntegerConstantProvider) || type == typeof(FloatConstantProvider))
             {
                 if (IsNaN)
-                    yield return 2;
+                    yield return INCOMPARABLE;
 
                 if (Sign)
-                    yield return +1;
+                    yield return GREATER;
 
-                yield return -1;
+                yield return LESS;
             }
 
             if (type == typeof(SpecialConstantProvider))
@@ -51,19 +51,19 @@ namespace PseudoInterpreter.Interpreter
                 var spec = (SpecialConstantProvider) provider;
 
                 if (IsNaN || spec.IsNaN)
-                    yield return 2;
+                    yield return INCOMPARABLE;
 
                 // Two infinities of the same sign compare equal.
                 if (Sign == spec.Sign)
-                    yield return +0;
+                    yield return EQUAL;
 
                 if (Sign)
-                    yield return +1;
+                    yield return GREATER;
 
-                yield return -1;
+                yield return LESS;
             }
 
-            yield return 2;
+            yield return INCOMPARABLE;
         }
 
         /// <summary>
