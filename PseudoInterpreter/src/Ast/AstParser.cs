@@ -849,7 +849,7 @@ namespace PseudoInterpreter.Ast
                     yield return null;
                 }
 
-                result.Values.Add((val));
+                result.Values.Add(val);
 
                 // When no comma follows a value, the loop returns to the EndIndexer check. Any
                 // other token then fails as an expression start rather than being skipped.
@@ -903,7 +903,7 @@ namespace PseudoInterpreter.Ast
                     yield return null;
                 }
 
-                result.Values.Add((val));
+                result.Values.Add(val);
 
                 if (Tokens[Index].TokenType == TokenType.EndArgument)
                 {
@@ -1168,7 +1168,7 @@ namespace PseudoInterpreter.Ast
             
             if ((ArrayInitializationExpression)arrayInit != null)
             {
-                yield return (Expression)(ArrayInitializationExpression)arrayInit;
+                yield return (ArrayInitializationExpression)arrayInit;
             }
 
             var setInit = new Result<SetInitializationExpression>();
@@ -1176,7 +1176,7 @@ namespace PseudoInterpreter.Ast
 
             if ((SetInitializationExpression)setInit != null)
             {
-                yield return (Expression)(SetInitializationExpression)setInit;
+                yield return (SetInitializationExpression)setInit;
             }
 
             var groupExpr = new Result<GroupExpression>();
@@ -1184,7 +1184,7 @@ namespace PseudoInterpreter.Ast
 
             if((GroupExpression)groupExpr != null)
             {
-                yield return (Expression)(GroupExpression)groupExpr;
+                yield return (GroupExpression)groupExpr;
             }
 
             yield return Call<Expression, Expression>(ParseVariableExpression(), expression);

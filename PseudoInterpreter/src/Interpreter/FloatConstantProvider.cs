@@ -16,7 +16,7 @@ namespace PseudoInterpreter.Interpreter
         {
             // Logical negation: zero is false, so it becomes One, and any nonzero value becomes
             // Zero.
-            yield return (Provider)(this.Value == 0.0 ? Constants.One : Constants.Zero);
+            yield return this.Value == 0.0 ? Constants.One : Constants.Zero;
             yield break;
         }
 
@@ -174,7 +174,7 @@ namespace PseudoInterpreter.Interpreter
                 }
                 // A finite value over either infinity is treated as zero, losing the sign of the
                 // result.
-                yield return (Provider)Constants.Zero; //Anything divided by infinity is zero.
+                yield return Constants.Zero; //Anything divided by infinity is zero.
             }
             throw new InvalidOperationException();
         }
@@ -230,13 +230,13 @@ namespace PseudoInterpreter.Interpreter
         {
             // Math.Ceiling keeps NaN or infinity, and converting those to BigInteger throws;
             // values built through SanitizeDouble are never NaN or infinite.
-            yield return (Provider)new IntegerConstantProvider((BigInteger)Math.Ceiling(this.Value));
+            yield return new IntegerConstantProvider((BigInteger)Math.Ceiling(this.Value));
             yield break;
         }
 
         public IEnumerable<Result<Provider>> Floor(AstInterpreter ai, ReferenceValue thisReference)
         {
-            yield return (Provider)new IntegerConstantProvider((BigInteger)Math.Floor(this.Value));
+            yield return new IntegerConstantProvider((BigInteger)Math.Floor(this.Value));
             yield break;
         }
 

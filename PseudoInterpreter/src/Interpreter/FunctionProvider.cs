@@ -23,7 +23,7 @@ namespace PseudoInterpreter.Interpreter
 		public override IEnumerable<Result<Provider>> Negate(AstInterpreter ai, ReferenceValue thisReference)
 		{
 			// Negating a function value yields zero, because the value always counts as true.
-			yield return (Provider)Constants.Zero;
+			yield return Constants.Zero;
 		}
 
 		public override bool IsTrue(ReferenceValue thisReference)

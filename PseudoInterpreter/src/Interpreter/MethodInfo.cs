@@ -175,8 +175,7 @@ namespace PseudoInterpreter.Interpreter
                             var init = (ArrayInitializationExpression)node;
                             foreach (var expr in init.Values)
                             {
-                                var expr2 = expr;
-                                stack.Push(expr2);
+                                stack.Push(expr);
                             }
                             break;
                         }
@@ -185,8 +184,7 @@ namespace PseudoInterpreter.Interpreter
                             var init = (SetInitializationExpression)node;
                             foreach(var expr in init.Values)
                             {
-                                var expr2 = expr;
-                                stack.Push(expr2);
+                                stack.Push(expr);
                             }
                             break;
                         }

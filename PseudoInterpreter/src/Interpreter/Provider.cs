@@ -42,7 +42,7 @@ namespace PseudoInterpreter.Interpreter
             // The default treats values as equal only when both share this exact provider
             // instance, so singleton providers compare equal to themselves. Providers with real
             // ordering must override this.
-            if ((object)this == (object)rv.Provider)
+            if (this == rv.Provider)
             {
                 yield return EQUAL;
             }
@@ -62,7 +62,7 @@ namespace PseudoInterpreter.Interpreter
         {
             // The default negation is logical: a true value becomes Zero and a false value becomes
             // One.
-            yield return (Provider)(IsTrue(thisReference) ? Constants.Zero : Constants.One);
+            yield return IsTrue(thisReference) ? Constants.Zero : Constants.One;
         }
     }
 }

@@ -31,7 +31,7 @@ namespace PseudoInterpreter.Interpreter
             for (int i = 0; i < minfo.Locals.Count; i++)
             {
                 // Every local starts as the shared Nil constant.
-                Locals.Add(minfo.Locals[i], (ReferenceValue)Constants.Nil);
+                Locals.Add(minfo.Locals[i], Constants.Nil);
             }
         }
     }

@@ -72,7 +72,7 @@ namespace PseudoInterpreter.Interpreter
         /// </summary>
         public override IEnumerable<Result<Provider>> Negate(AstInterpreter ai, ReferenceValue thisReference)
         {
-            yield return (IsNaN ? Constants.One : Constants.Zero) as Provider;
+            yield return IsNaN ? Constants.One : Constants.Zero;
         }
 
         /// <summary>
