@@ -74,7 +74,7 @@ namespace PseudoInterpreter.Ast
             {
                 // Only reached when the caller's switch chose this rule without a Return token in
                 // place.
-                ErrorTokenMismatch(TokenType.Remainder, Tokens[Index], Index);
+                ErrorTokenMismatch(TokenType.Return, Tokens[Index], Index);
                 return null;
             }
             Index++;

@@ -138,7 +138,7 @@ namespace PseudoInterpreter.Interpreter
         private IEnumerable<Result<bool>> InterpretForStatement(ForStatement statement)
         {
             Result<ReferenceValue> iterationValue = new Result<ReferenceValue>();
-            // Initial is evaluated once. End, at line 129, is evaluated again before every
+            // Initial is evaluated once. End is evaluated again before every
             // iteration, so a body that changes End changes how many times the loop runs.
             yield return Call<bool, ReferenceValue>(InterpretExpression(statement.Initial), iterationValue);
 
@@ -534,8 +534,8 @@ namespace PseudoInterpreter.Interpreter
             yield return Call<ReferenceValue, ReferenceValue>(this.InterpretExpression(expression.Right), rightResult);
             var right = rightResult.Value;
 
-            // Comparison and set-relation operators produce a bool, which line 505 turns into the
-            // integer constant 1 or 0.
+            // Comparison and set-relation operators produce a bool, which ToIntegerConstant turns
+            // into the integer constant 1 or 0.
             Result<bool> result = new Result<bool>();
             switch (expression.Operator)
             {
@@ -696,7 +696,7 @@ namespace PseudoInterpreter.Interpreter
             switch (expression.NodeType)
             {
                 // Infinite and NaN literals map to the shared constants, so all such values use
-                // the same providers as the infinity literal at line 599.
+                // the same providers as the infinity literal below.
                 case NodeType.ConstantFloat:
                     {
                         double value = ((ConstantFloat)expression).Value;
@@ -733,7 +733,7 @@ namespace PseudoInterpreter.Interpreter
 
         /// <summary>
         /// Functions are registered first, so a function's name is never replaced by the Nil
-        /// default at line 633. Two functions with the same name make Add throw. Every other name
+        /// default below. Two functions with the same name make Add throw. Every other name
         /// used anywhere in the program becomes a global starting at Nil.
         /// </summary>
         public AstInterpreter(ProgramStatement statement)

@@ -67,7 +67,7 @@ namespace PseudoInterpreter.Interpreter
                     // unknown operand types.
                     yield return INCOMPARABLE;
                 }
-                // Sign set means negative infinity, which every finite double exceeds.
+                // Sign set means positive infinity, which every finite double is below.
                 if (specialProvider.Sign)
                 {
                     yield return LESS;
